@@ -24,7 +24,9 @@ namespace Framework.Tests
         public void Dispose()
         {
             Fechar_Conexao();
+            String Pasta_Teste = Environment.CurrentDirectory;
             Environment.CurrentDirectory = Pasta_Anterior;
+            Directory.Delete(Pasta_Teste, true);
         }
 
         private static void Fechar_Conexao()

@@ -1,7 +1,5 @@
 namespace Framework.Properties
 {
-    using System;
-
     /// <summary>
     /// Classe de recursos fortemente tipada, como o Visual Studio a gera a partir de Resources.resx.
     /// </summary>
