@@ -17,7 +17,6 @@ namespace Framework.Tests
 
         public PelraRiaTestes()
         {
-            Fechar_Conexao();
             Environment.CurrentDirectory = Directory.CreateTempSubdirectory().FullName;
         }
 
