@@ -15,6 +15,7 @@ namespace Framework
             FtpWebRequest requisicaoFTP = (FtpWebRequest)WebRequest.Create(Endereco + "/" + System.IO.Path.GetFileName(caminhoArquivo));
             requisicaoFTP.Method = WebRequestMethods.Ftp.UploadFile;
             requisicaoFTP.Credentials = new NetworkCredential(Login, Senha);
+            requisicaoFTP.EnableSsl = true;
             requisicaoFTP.UseBinary = true;
             requisicaoFTP.KeepAlive = false;
             FileInfo arquivoInfo = new FileInfo(caminhoArquivo);
