@@ -15,8 +15,7 @@ namespace Framework
             {
                 if (!Directory.Exists(DiretorioDLL))
                     Directory.CreateDirectory(DiretorioDLL);
-                byte[] _bytes = Framework.Properties.Resources.x86_SQLite_Interop;
-                File.WriteAllBytes(ArquivoDLL, _bytes);
+                File.WriteAllBytes(ArquivoDLL, Framework.Properties.Resources.x86_SQLite_Interop);
             }
         }
 
